@@ -1,0 +1,79 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Reflection;
+using TalvaZa;
+using Xunit;
+using ZXing;
+
+namespace TalvaZa.Tests {
+
+    public class RecognizerTests {
+
+        // 700x250: a Code 128 barcode at the left, a QR code at x=400.
+        static string MakeImage(string file) {
+            using (var img = new Bitmap(700, 250))
+            using (var g = Graphics.FromImage(img)) {
+                g.Clear(Color.White);
+                g.DrawImage(new BarcodeWriter { Format = BarcodeFormat.CODE_128, Options = { Width = 300, Height = 150 } }.Write("CODE128-TEXT"), 20, 50);
+                g.DrawImage(new BarcodeWriter { Format = BarcodeFormat.QR_CODE, Options = { Width = 200, Height = 200 } }.Write("QR text"), 400, 25);
+                img.Save(file, ImageFormat.Png);
+            }
+            return file;
+        }
+
+        static string TempFile() {
+            return Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
+        }
+
+        static string RunProgram(params string[] args) {
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try {
+                Assembly.Load("ExtendedBarcodes").EntryPoint.Invoke(null, new object[] { args });
+            } finally {
+                Console.SetOut(console);
+            }
+            return output.ToString();
+        }
+
+        [Fact]
+        public void ProgramPrintsEveryBarcodeAndWritesPageFile() {
+            string file = MakeImage(TempFile());
+            string output = RunProgram(file, "0", "3");
+            Assert.StartsWith("OK : 0\r\n", output);
+            Assert.Contains("CODE128-TEXT", output);
+            Assert.Contains("QR text", output);
+            Assert.Equal(output.TrimEnd(), File.ReadAllText(file + "-3.bc"));
+        }
+
+        [Fact]
+        public void ProgramReportsMissingFile() {
+            Assert.StartsWith("ERR: FileNotFound", RunProgram(TempFile()));
+        }
+
+        [Fact]
+        public void TypeBitsChooseTheTypesRead() {
+            string file = MakeImage(TempFile());
+            Assert.Null(Recognizer.BarcodeTypesFromBCEX(0));
+            Assert.Equal("OK : 0\r\nQR text", Recognizer.Decode(file, 0, 0, 0, 0, 1L << 31));
+            Assert.StartsWith("ERR: NoBarcodesFound", Recognizer.Decode(file, 0, 0, 0, 0, 1L << 29));
+        }
+
+        [Fact]
+        public void RegionLimitsWhatIsRead() {
+            string file = MakeImage(TempFile());
+            Assert.Equal("OK : 0\r\nCODE128-TEXT", Recognizer.Decode(file, 0, 0, 350, 250));
+            Assert.StartsWith("ERR: NoBarcodesFound", Recognizer.Decode(file, 600, 0, 300, 250));
+        }
+
+        [Fact]
+        public void FileThatIsNotAnImageRaisesBarcodeException() {
+            string file = TempFile();
+            File.WriteAllText(file, "not an image");
+            Assert.StartsWith("ERR: BarcodeException", Recognizer.Decode(file, 0, 0, 0, 0));
+        }
+    }
+}
