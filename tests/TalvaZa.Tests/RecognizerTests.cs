@@ -75,5 +75,21 @@ namespace TalvaZa.Tests {
             File.WriteAllText(file, "not an image");
             Assert.StartsWith("ERR: BarcodeException", Recognizer.Decode(file, 0, 0, 0, 0));
         }
+
+        [Fact]
+        public void HostDecodesRegionOfItsFile() {
+            string folder = Recognizer.DecoderPath();
+            Directory.CreateDirectory(folder);
+            MakeImage(Path.Combine(folder, "8.png"));
+            string answer = Recognizer.ExternalDecode(0, 8, 1, 0, 400, 300, 250, 0);
+            Assert.Equal("OK : 0\r\nQR text", answer);
+            Assert.Equal(answer, File.ReadAllText(Path.Combine(folder, "result.txt")));
+        }
+
+        [Fact]
+        public void ListingsNameExtensionsAndTypes() {
+            Assert.Equal("bmp\r\npng\r\ntif\r\njpg\r\npdf", Recognizer.SupportedExtns());
+            Assert.Equal("0=QRCode\r\n1=PDF417\r\n2=Code39\r\n3=Code39Extended\r\n4=Code128\r\n5=UpcSupplemental5", Recognizer.SupportedBarcodeTypes());
+        }
     }
 }

@@ -103,7 +103,7 @@ namespace TalvaZa {
         [return: MarshalAs(UnmanagedType.LPWStr)]
         public static string ExternalDecode(long barcodeTypes, int fileId, int extnId, int top, int left, int width, int height, int pageNo) {
             string filename = Path.Combine(tempFolder, string.Format("{0}.{1}", fileId, ((SuportedFileExtns)extnId).ToString()));
-            LastDecodeResult = Decode(filename, top, left, width, height, barcodeTypes, pageNo, false, false);
+            LastDecodeResult = Decode(filename, left, top, width, height, barcodeTypes, pageNo, false, false);
             File.WriteAllText(Path.Combine(tempFolder, "result.txt"), LastDecodeResult);
             return LastDecodeResult;
         }
