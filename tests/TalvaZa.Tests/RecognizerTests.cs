@@ -23,6 +23,32 @@ namespace TalvaZa.Tests {
             return file;
         }
 
+        // An uncompressed 8-bit grey TIFF, a page per bitmap.
+        static string MakeTiff(string file, params Bitmap[] pages) {
+            using (var w = new BinaryWriter(File.Create(file))) {
+                w.Write(new byte[] { 73, 73, 42, 0 });
+                foreach (var page in pages) {
+                    int data = (int)w.BaseStream.Position + 4, size = page.Width * page.Height;
+                    w.Write(data + size); // where this page's entries start
+                    for (int y = 0; y < page.Height; ++y) {
+                        for (int x = 0; x < page.Width; ++x) {
+                            w.Write(page.GetPixel(x, y).R);
+                        }
+                    }
+                    int[] tags = { 256, page.Width, 257, page.Height, 258, 8, 259, 1, 262, 1, 273, data, 277, 1, 278, page.Height, 279, size };
+                    w.Write((short)(tags.Length / 2));
+                    for (int i = 0; i < tags.Length; i += 2) {
+                        w.Write((short)tags[i]);
+                        w.Write((short)4);
+                        w.Write(1);
+                        w.Write(tags[i + 1]);
+                    }
+                }
+                w.Write(0);
+            }
+            return file;
+        }
+
         static string TempFile() {
             return Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
         }
@@ -42,11 +68,11 @@ namespace TalvaZa.Tests {
         [Fact]
         public void ProgramPrintsEveryBarcodeAndWritesPageFile() {
             string file = MakeImage(TempFile());
-            string output = RunProgram(file, "0", "3");
+            string output = RunProgram(file, "0", "0");
             Assert.StartsWith("OK : 0\r\n", output);
             Assert.Contains("CODE128-TEXT", output);
             Assert.Contains("QR text", output);
-            Assert.Equal(output.TrimEnd(), File.ReadAllText(file + "-3.bc"));
+            Assert.Equal(output.TrimEnd(), File.ReadAllText(file + "-0.bc"));
         }
 
         [Fact]
@@ -67,6 +93,16 @@ namespace TalvaZa.Tests {
             string file = MakeImage(TempFile());
             Assert.Equal("OK : 0\r\nCODE128-TEXT", Recognizer.Decode(file, 0, 0, 350, 250));
             Assert.StartsWith("ERR: NoBarcodesFound", Recognizer.Decode(file, 600, 0, 300, 250));
+        }
+
+        [Fact]
+        public void PageNumberChoosesThePageRead() {
+            string file = MakeTiff(TempFile() + ".tif",
+                new BarcodeWriter { Format = BarcodeFormat.CODE_128, Options = { Width = 300, Height = 150 } }.Write("CODE128-TEXT"),
+                new BarcodeWriter { Format = BarcodeFormat.QR_CODE, Options = { Width = 200, Height = 200 } }.Write("QR text"));
+            Assert.Equal("OK : 0\r\nQR text", Recognizer.Decode(file, 0, 0, 0, 0, 0, 1));
+            Assert.Equal("OK : 0\r\nQR text", Recognizer.Decode(file, 0, 0, 200, 200, 0, 1));
+            Assert.StartsWith("ERR: NoBarcodesFound", Recognizer.Decode(file, 0, 0, 0, 0, 0, 2));
         }
 
         [Fact]

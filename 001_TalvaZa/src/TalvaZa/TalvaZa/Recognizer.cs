@@ -120,7 +120,7 @@ namespace TalvaZa {
             } else {
                 try {
                     Rectangle region = new Rectangle(left, top, width, height);
-                    var barcodeStrings = DecodeImage(filename, 0, region, BarcodeTypesFromBCEX(barcodeTypes), rotated);
+                    var barcodeStrings = DecodeImage(filename, pageNumber, region, BarcodeTypesFromBCEX(barcodeTypes), rotated);
                     if (barcodeStrings == null || barcodeStrings.Length == 0) {
                         result = Fail(ResponseCodes.NoBarcodesFound, "No barcodes recognized in '" + filename + "'");
                     } else {
@@ -155,23 +155,24 @@ namespace TalvaZa {
             region.Width = Math.Abs(region.Width);
             region.Height = Math.Abs(region.Height);
             string extn = Path.GetExtension(filename);
-            Image img = Image.FromFile(filename);
-            if (img.GetFrameCount(FrameDimension.Page) > pageNo) {
-                if (RegionOutsideImageBounds(img.Width, img.Height, region, rotated)) {
-                    return null;
-                }
-                img.SelectActiveFrame(FrameDimension.Page, pageNo);
-                using (MemoryStream ms = new MemoryStream()) {
-                    img.Save(ms, ImageFormat.Bmp);
-                    using (Bitmap bmpInput = (Bitmap)Image.FromStream(ms)) {
-                        if (rotated) {
-                            bmpInput.RotateFlip(RotateFlipType.Rotate90FlipNone);
-                        }
-                        if (region.Width == 0) {
-                            return ScanForBarcodes(barcodeTypes, bmpInput, rotated);
-                        } else {
-                            using (Bitmap bmp = bmpInput.Clone(region, PixelFormat.Format1bppIndexed)) {
-                                return ScanForBarcodes(barcodeTypes, bmp, rotated);
+            using (Image img = Image.FromFile(filename)) {
+                if (img.GetFrameCount(FrameDimension.Page) > pageNo) {
+                    img.SelectActiveFrame(FrameDimension.Page, pageNo);
+                    if (RegionOutsideImageBounds(img.Width, img.Height, region, rotated)) {
+                        return null;
+                    }
+                    using (MemoryStream ms = new MemoryStream()) {
+                        img.Save(ms, ImageFormat.Bmp);
+                        using (Bitmap bmpInput = (Bitmap)Image.FromStream(ms)) {
+                            if (rotated) {
+                                bmpInput.RotateFlip(RotateFlipType.Rotate90FlipNone);
+                            }
+                            if (region.Width == 0) {
+                                return ScanForBarcodes(barcodeTypes, bmpInput, rotated);
+                            } else {
+                                using (Bitmap bmp = bmpInput.Clone(region, PixelFormat.Format1bppIndexed)) {
+                                    return ScanForBarcodes(barcodeTypes, bmp, rotated);
+                                }
                             }
                         }
                     }
