@@ -154,7 +154,6 @@ namespace TalvaZa {
         static string[] DecodeImage(string filename, int pageNo, Rectangle region, IEnumerable<BarCodeType> barcodeTypes = null, bool rotated = false) {
             region.Width = Math.Abs(region.Width);
             region.Height = Math.Abs(region.Height);
-            string extn = Path.GetExtension(filename);
             using (Image img = Image.FromFile(filename)) {
                 if (img.GetFrameCount(FrameDimension.Page) > pageNo) {
                     img.SelectActiveFrame(FrameDimension.Page, pageNo);
@@ -185,11 +184,11 @@ namespace TalvaZa {
             List<string> output = new List<string>();
             if (barcodeTypes == null) {
                 var codes = BarcodeScanner.Scan(bmp);
-                    output.AddRange(codes != null ? codes.ToList() : null);
+                output.AddRange(codes);
             } else {
                 foreach (var b in barcodeTypes) {
                     var codes = BarcodeScanner.Scan(bmp, b);
-                    output.AddRange(codes != null ? codes.ToList() : null);
+                    output.AddRange(codes);
                 }
             }
             if (final || output.Count > 0) {
